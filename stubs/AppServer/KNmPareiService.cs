@@ -11,7 +11,9 @@ using Mono.Data.Sqlite;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono sends a fault's own reason only with IncludeExceptionDetailInFaults; without it every fault
+    // reads as an internal error.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KNmPareiService : IKNmPareiWCF
     {
         /// <summary>
