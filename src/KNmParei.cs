@@ -70,16 +70,8 @@ namespace KNmPareiBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                returnObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (returnObj == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return returnObj;
-                }
+                // The server may have applied the delta already, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch(System.Exception k)
             {
@@ -543,11 +535,8 @@ namespace KNmPareiBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                arrDataIn = (object[])pDataIN;
-                valor = com.EjecutarSQL(arrDataIn, out arrDataOut, out pStError);
-                pDataOUT = arrDataOut;
-                return valor;
+                // The server may have run the statement already, so it is not run again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception k)
             {

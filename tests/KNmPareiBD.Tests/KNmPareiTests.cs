@@ -89,6 +89,10 @@ namespace KNmPareiBD.Tests
 
             Assert.IsType<string>(parei.AS_ApplyUpdates("EMPLEADOS", paquete.ToArray(), 0, out errores, ref owner));
             Assert.Equal(1, errores);
+
+            Reiniciar();
+            var e = Assert.Throws<COMException>(() => parei.AS_ApplyUpdates("EMPLEADOS", paquete.ToArray(), 0, out errores, ref owner));
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
         }
 
         [Fact]
@@ -170,6 +174,10 @@ namespace KNmPareiBD.Tests
             string error;
             Assert.Equal(1, parei.EjecutarSQL(new object[] { "SELEC 1" }, out datos, out error));
             Assert.Contains("syntax error", error);
+
+            Reiniciar();
+            var e = Assert.Throws<COMException>(() => parei.EjecutarSQL(new object[] { "DELETE FROM RMT" }, out datos, out error));
+            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
         }
 
         [Fact]
