@@ -563,7 +563,7 @@ namespace KNmPareiBD
  
         /// <summary>
         /// Both values are kept so that InicializaServer can rebuild the same endpoint later. The
-        /// previous channel is replaced, not closed.
+        /// previous channel is aborted and replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -574,6 +574,10 @@ namespace KNmPareiBD
             //Se instancia la KactusDiscovery
             KactusDiscovery.ServiceWrapper<KNmPareiBD.ServiceReference.IKNmPareiWCF> Factory;
             Factory = new KactusDiscovery.ServiceWrapper<KNmPareiBD.ServiceReference.IKNmPareiWCF>(valueA, valueB);
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             // Every later call goes through this channel. No call may be made before Set_Appserver
             // has run, or com is still null.
             com = Factory.Channel;
